@@ -1,5 +1,6 @@
 // Stand-in for the app server: speaks net.tcp (.NET Message Framing, binary session encoding) and hands each request to KBpParamService.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -18,6 +19,7 @@ namespace AppServer
     {
         const string Ns = "http://kactus";
         static readonly Type[] KnownTypes = { typeof(object[]) };
+        static readonly Dictionary<string, MethodInfo> Operations = typeof(IKBpParamWCF).GetMethods().ToDictionary(m => m.GetCustomAttribute<OperationContractAttribute>().Action);
 
         /// <summary>dotnet run -- PORT [IDLE_SECONDS]</summary>
         public static void Main(string[] args)
@@ -99,16 +101,17 @@ namespace AppServer
         /// </summary>
         static Message Dispatch(KBpParamService service, Message request, MessageVersion version)
         {
-            MethodInfo method = typeof(IKBpParamWCF).GetMethods().First(m => m.GetCustomAttribute<OperationContractAttribute>().Action == request.Headers.Action);
+            MethodInfo method = Operations[request.Headers.Action];
             ParameterInfo[] parameters = method.GetParameters();
+            ParameterInfo[] inputs = parameters.Where(p => !p.IsOut).ToArray();
             object[] args = new object[parameters.Length];
             XmlDictionaryReader body = request.GetReaderAtBodyContents();
             body.ReadStartElement(method.Name, Ns);
-            foreach (ParameterInfo p in parameters.Where(p => !p.IsOut))
+            foreach (ParameterInfo p in inputs)
             {
                 args[p.Position] = Serializer(p.ParameterType, p.Name).ReadObject(body);
             }
-            Console.WriteLine(method.Name + " " + string.Join(" ", args.Take(parameters.Count(p => !p.IsOut)).Select(Describe)));
+            Console.WriteLine(method.Name + " " + string.Join(" ", inputs.Select(p => Describe(args[p.Position]))));
 
             Message reply;
             try

@@ -22,10 +22,16 @@ namespace KBpParamBD.Tests
             return ((IPEndPoint)AppServer.Program.Start(0, idleSeconds).LocalEndpoint).Port;
         }
 
-        static KBpParam Connect(int port, string password = "clave")
+        static KBpParam Open(int port)
         {
             KBpParam server = new KBpParam();
             server.Set_Appserver("net.tcp://localhost:" + port + "/", "KBpParamWCF");
+            return server;
+        }
+
+        static KBpParam Connect(int port, string password = "clave")
+        {
+            KBpParam server = Open(port);
             server.ProgramLogin(new object[] { "usuario", password }, out object dataOut, out string error);
             return server;
         }
@@ -38,8 +44,7 @@ namespace KBpParamBD.Tests
         [Fact]
         public void ProgramLogin_ReturnsUserOrReason()
         {
-            KBpParam server = new KBpParam();
-            server.Set_Appserver("net.tcp://localhost:" + Port + "/", "KBpParamWCF");
+            KBpParam server = Open(Port);
 
             Assert.Equal(1, server.ProgramLogin(new object[] { "usuario", "" }, out object dataOut, out string error));
             Assert.Equal("Usuario o clave no válidos", error);
@@ -117,8 +122,7 @@ namespace KBpParamBD.Tests
             COMException unknown = Assert.Throws<COMException>(() => server.AS_GetRecords("NoExiste", -1, out int recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Equal("Proveedor NoExiste no existe", unknown.Message);
 
-            KBpParam notLoggedIn = new KBpParam();
-            notLoggedIn.Set_Appserver("net.tcp://localhost:" + Port + "/", "KBpParamWCF");
+            KBpParam notLoggedIn = Open(Port);
             Assert.Equal("Sesión no iniciada", Assert.Throws<COMException>(() => notLoggedIn.BuscarFechaServidor()).Message);
         }
 

@@ -49,9 +49,8 @@ namespace KBpParamBD
             // Set_Appserver must have been called before this; otherwise g_valueA and g_valueB are
             // null and the wrapper gets built with nulls.
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin returns 1 on a failed login; a communication failure or timeout during
-            // this re-login returns 0, so it passes as success and the retry that follows runs on
-            // the new channel.
+            // ProgramLogin returns 1 on a failed login and on a communication failure or timeout
+            // during this re-login, so the caller gets its error text and no retry follows.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -60,12 +59,17 @@ namespace KBpParamBD
 
         /// <summary>
         /// Stores both values before the channel is built, so a later reconnect uses the same ones;
-        /// each call replaces the channel without closing the one it held.
+        /// each call aborts the channel it held, often faulted, before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
 
             var connectionService = new ServiceWrapper<ServiceReference.IKBpParamWCF>(valueA, valueB);
 
@@ -114,16 +118,9 @@ namespace KBpParamBD
             catch (TimeoutException timeProblem)
             {
                 //Se ha superado el tiempo de inactividad. Ingrese nuevamente
-                InicializaServer();
-                Object Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return Result;
-                }
+                // The server may have applied the delta already, so it is not sent again; the
+                // faulted channel reconnects on the next call.
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + Message);
             }
             catch (Exception oEx)
             {
@@ -361,17 +358,17 @@ namespace KBpParamBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                // Communication errors and timeouts return 0 with the error text instead of
-                // throwing; p_data_out holds 0 and not an array.
+                // Communication errors and timeouts return 1, as a failed login does, with the
+                // error text instead of throwing; p_data_out holds 0 and not an array.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException timeProblem)
             {
                 p_data_out = 0;
                 p_txtError = timeProblem.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -563,8 +560,9 @@ namespace KBpParamBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                // EjecutarSQL reconnects on both communication errors and timeouts, then runs the
-                // same statement again once.
+                // EjecutarSQL reconnects on communication errors, then runs the same statement
+                // again once; after a timeout the server may still complete it, so it is not run
+                // again.
                 InicializaServer();
 
                 Object[] objTemp1 = (object[])pDataIN;
@@ -575,13 +573,7 @@ namespace KBpParamBD
             }
             catch (TimeoutException timeProblem)
             {
-                InicializaServer();
-
-                Object[] objTemp1 = (object[])pDataIN;
-                Object[] objTemp2;
-                int lnData = com.EjecutarSQL(objTemp1, out objTemp2, out pStError);
-                pDataOUT = objTemp2;
-                return lnData;
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,6 +1,10 @@
 using System;
+using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Text;
 using System.Threading;
 using KBpParamBD;
 using Xunit;
@@ -39,6 +43,40 @@ namespace KBpParamBD.Tests
         static void WaitPastIdleLimit()
         {
             Thread.Sleep(2500);
+        }
+
+        /// <summary>
+        /// Gives the call one second on the client while the stand-in holds the request at its log
+        /// line, as a server still working would, then lets the server finish it.
+        /// </summary>
+        static COMException TimeOutWhileServerWorks(KBpParam server, Action call)
+        {
+            ((IContextChannel)typeof(KBpParam).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromSeconds(1);
+            TextWriter output = Console.Out;
+            HeldOutput held = new HeldOutput();
+            Console.SetOut(held);
+            try
+            {
+                return Assert.Throws<COMException>(call);
+            }
+            finally
+            {
+                held.Released.Set();
+                Console.SetOut(output);
+            }
+        }
+
+        /// <summary>Console output on which each line waits until Released, five seconds at most.</summary>
+        class HeldOutput : TextWriter
+        {
+            public readonly ManualResetEventSlim Released = new ManualResetEventSlim();
+
+            public override Encoding Encoding => Encoding.UTF8;
+
+            public override void WriteLine(string value)
+            {
+                Released.Wait(5000);
+            }
         }
 
         [Fact]
@@ -139,6 +177,19 @@ namespace KBpParamBD.Tests
             WaitPastIdleLimit();
 
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out object sqlOut, out string sqlError));
+        }
+
+        [Fact]
+        public void ClientTimeout_IsReportedAndTheCallNotSentAgain()
+        {
+            KBpParam server = Connect(Port);
+            object ownerData = null;
+            COMException apply = TimeOutWhileServerWorks(server, () => server.AS_ApplyUpdates("Demora", new object[] { "fila" }, 0, out int errorCount, ref ownerData));
+            Assert.Contains("El tiempo de inactividad ha sido superado", apply.Message);
+            object parameters = DBNull.Value;
+            Assert.Equal(new object[] { "fila" }, (object[])server.AS_GetRecords("Demora", -1, out int recsOut, 0, "", ref parameters, ref ownerData));
+
+            TimeOutWhileServerWorks(server, () => server.EjecutarSQL(new object[] { "UPDATE empleados SET activo = 1" }, out object sqlOut, out string sqlError));
         }
 
         [Fact]

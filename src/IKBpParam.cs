@@ -12,7 +12,7 @@ namespace KBpParamBD
 
     public interface IKBpParam
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String pStServidor, String pStServicio);
 
         /// <summary>
         /// Returns 1 when the login fails, with the reason in p_txtError.

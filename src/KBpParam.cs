@@ -32,8 +32,8 @@ namespace KBpParamBD
         Object g_data_in;
         Object g_data_out;
         String g_Txterror;
-        String g_valueA;
-        String g_valueB;
+        String g_Servidor;
+        String g_Servicio;
 
         public KBpParam()
         {
@@ -46,9 +46,9 @@ namespace KBpParamBD
         /// </summary>
         private void InicializaServer()
         {
-            // Set_Appserver must have been called before this; otherwise g_valueA and g_valueB are
-            // null and the wrapper gets built with nulls.
-            Set_Appserver(g_valueA, g_valueB);
+            // Set_Appserver must have been called before this; otherwise g_Servidor and g_Servicio
+            // are null and the wrapper gets built with nulls.
+            Set_Appserver(g_Servidor, g_Servicio);
             // ProgramLogin returns 1 on a failed login and on a communication failure or timeout
             // during this re-login, so the caller gets its error text and no retry follows.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -61,17 +61,17 @@ namespace KBpParamBD
         /// Stores both values before the channel is built, so a later reconnect uses the same ones;
         /// each call aborts the channel it held, often faulted, before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Servicio = pStServicio;
 
             if (com != null)
             {
                 ((System.ServiceModel.IClientChannel)com).Abort();
             }
 
-            var connectionService = new ServiceWrapper<ServiceReference.IKBpParamWCF>(valueA, valueB);
+            var connectionService = new ServiceWrapper<ServiceReference.IKBpParamWCF>(pStServidor, pStServicio);
 
             com = connectionService.Channel;
 

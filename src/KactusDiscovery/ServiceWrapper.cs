@@ -13,12 +13,12 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// valueA is the app server's base address (net.tcp://host:port/), valueB the service's
-        /// name under it.
+        /// serverAddress is the app server's base address (net.tcp://host:port/), serviceName the
+        /// service's name under it.
         /// </summary>
-        public ServiceWrapper(String valueA, String valueB)
+        public ServiceWrapper(String serverAddress, String serviceName)
         {
-            EndpointAddress address = new EndpointAddress(new Uri(new Uri(valueA), valueB));
+            EndpointAddress address = new EndpointAddress(new Uri(new Uri(serverAddress), serviceName));
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address);
             Channel = factory.CreateChannel();
         }

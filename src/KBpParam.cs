@@ -19,7 +19,7 @@ namespace KBpParamBD
         /// Appended to timeout and communication errors in place of the exception text, so the COM
         /// client sees the inactivity notice and not the WCF detail.
         /// </summary>
-        private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private String MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// Channel typed as the service contract; Dispose casts it to IClientChannel, so whatever
         /// supplies it must implement that interface.
@@ -120,7 +120,7 @@ namespace KBpParamBD
                 //Se ha superado el tiempo de inactividad. Ingrese nuevamente
                 // The server may have applied the delta already, so it is not sent again; the
                 // faulted channel reconnects on the next call.
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + MensajeInactividad);
             }
             catch (Exception oEx)
             {
@@ -223,7 +223,7 @@ namespace KBpParamBD
             catch (TimeoutException timeProblem)
             {
                 // Here a timeout does not trigger a reconnect; only a communication error does.
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception oEx)
@@ -250,7 +250,7 @@ namespace KBpParamBD
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + MensajeInactividad);
             }
             catch (Exception oEx)
             {
@@ -276,7 +276,7 @@ namespace KBpParamBD
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + MensajeInactividad);
             }
             catch (Exception oEx)
             {
@@ -302,7 +302,7 @@ namespace KBpParamBD
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + MensajeInactividad);
             }
             catch (Exception oEx)
             {
@@ -330,7 +330,7 @@ namespace KBpParamBD
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + MensajeInactividad);
             }
             catch (Exception oEx)
             {
@@ -406,11 +406,11 @@ namespace KBpParamBD
             {
                 // Generic and the methods below it do not reconnect; a dropped session comes back
                 // as an inactivity error.
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -430,11 +430,11 @@ namespace KBpParamBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -454,11 +454,11 @@ namespace KBpParamBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -481,11 +481,11 @@ namespace KBpParamBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -507,11 +507,11 @@ namespace KBpParamBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -532,11 +532,11 @@ namespace KBpParamBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -573,7 +573,7 @@ namespace KBpParamBD
             }
             catch (TimeoutException timeProblem)
             {
-                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeProblem.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {

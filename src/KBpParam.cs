@@ -71,9 +71,7 @@ namespace KBpParamBD
                 ((System.ServiceModel.IClientChannel)com).Abort();
             }
 
-            var connectionService = new ServiceWrapper<ServiceReference.IKBpParamWCF>(pStServidor, pStServicio);
-
-            com = connectionService.Channel;
+            com = new ServiceWrapper<ServiceReference.IKBpParamWCF>(pStServidor, pStServicio).Channel;
 
         }
 
@@ -346,7 +344,7 @@ namespace KBpParamBD
                 // InicializaServer replays later.
                 g_data_in = p_data_in;
                 Object[] objTemp1 = (object[])p_data_in;
-                Object[] objTemp2 = null; ;
+                Object[] objTemp2;
                 //Convertir el objeto para que el WS pueda consumirlo.
                 int Respuesta = com.ProgramLogin(objTemp1, out objTemp2, out p_txtError);
                 p_data_out = objTemp2;
@@ -498,8 +496,7 @@ namespace KBpParamBD
             try
             {
                 Object[] objTemp1 = (object[])pDataIN;
-                int lnData = com.GenerarRMT(objTemp1);
-                return lnData;
+                return com.GenerarRMT(objTemp1);
             }
             catch (System.ServiceModel.FaultException Mensaje)
             {
